@@ -210,7 +210,7 @@ namespace MyTube6
             {
                 mainRegSys = new Ralbevel.Registration.RegSys(g_iMaxDemoDays, g_iMaxTrialDays);
 
-                if (mainRegSys.RegState == Ralbevel.Registration.RegSys.RegStates.Registered)
+                if (mainRegSys.RegState == Ralbevel.Registration.RegSys.RegStates.REGISTERED)
                 {
                     //Check Update-Ablaufdatum
                     this.iUpdateDays = mainRegSys.RemainingUpdateDays;

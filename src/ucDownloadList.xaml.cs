@@ -190,7 +190,7 @@ namespace MyTube6
             }
             this.txtOutputPath.Text = sOutputPath;
 
-            vsites2CoreDownload = new VideoSites2.VideoSites2Core(false);
+            vsites2CoreDownload = new HDX4VideoSites.VideoSites2.VideoSites2Core(false);
             vsites2CoreDownload.Init();
             
             WorkerUrlParser = new BackgroundWorker();
@@ -407,7 +407,7 @@ namespace MyTube6
             {
                 try
                 {
-                    VideoSites2ParserResult parseResult = vsites2CoreDownload.GetVideoItemResult(inputurl);
+                    VideoItem2Result parseResult = vsites2CoreDownload.GetVideoItemResult(inputurl);
                     vsites2ResultItem = parseResult.VideoItem;                    
                     
                     
@@ -713,6 +713,65 @@ namespace MyTube6
             bDownloadCanceled = true;
             // Setting the index to the item count puts it past the last item.
             this.iDownloadIndex = this.listViewDownload.Items.Count;
+        }
+
+        /// <summary>
+        /// Starts the next checked video from iDownloadIndex on. Its completion comes back through
+        /// webLoad_FileCompletedCallback, which moves the index on and calls this again. Past the
+        /// last item, or after a cancel, the run ends and the list is given back.
+        /// </summary>
+        private void DownloadVideo()
+        {
+            ObservableCollection<DownloadData.FlashVideo> videoList = (ObservableCollection<DownloadData.FlashVideo>)this.listViewDownload.ItemsSource;
+
+            for (; this.iDownloadIndex < videoList.Count && !bDownloadCanceled; this.iDownloadIndex++)
+            {
+                DownloadData.FlashVideo video = videoList[this.iDownloadIndex];
+
+                //Skip unchecked videos
+                if (!video.IsSelected) continue;
+
+                video.IsDownloading = true;
+                // The title was made file-name safe when the video was added.
+                sCurDownloadPath = this.txtOutputPath.Text + video.FileName + video.FileExt;
+
+                try
+                {
+                    if (video.FileLink.StartsWith("rtmp"))
+                    {
+                        //Stream is saved by the rtmp loader, which has no progress
+                        rtmpLib = new RtmpCom();
+                        rtmpLib.DownloadCompleted += new AsyncCompletedEventHandler(webLoad_FileCompletedCallback);
+                        rtmpLib.DownloadAsync(video.FileLink, sCurDownloadPath);
+                        return;
+                    }
+                    if (video.FileLink.StartsWith("http") || video.FileLink.StartsWith("file"))
+                    {
+                        // "http" covers "https" as well. The item's cookie goes with the request.
+                        VideoDownloadClient = new CookieAwareWebClient(video.Cookie);
+                        VideoDownloadClient.DownloadProgressChanged += new DownloadProgressChangedEventHandler(webLoad_ProgressCallback);
+                        VideoDownloadClient.DownloadFileCompleted += new AsyncCompletedEventHandler(webLoad_FileCompletedCallback);
+                        VideoDownloadClient.DownloadFileAsync(new Uri(video.FileLink), sCurDownloadPath);
+                        return;
+                    }
+                }
+                catch
+                {
+                }
+
+                // Other links, or a download that would not start, leave the video checked and
+                // the next one is tried.
+                video.IsDownloading = false;
+            }
+
+            //End of the run (all done or canceled)
+            this.bDownloading = false;
+            this.bDownloadCanceled = false;
+            mainWindow.g_bDownloadVideo = false;
+            this.listViewDownload.IsEnabled = true;
+
+            BtnStartDownload.Visibility = System.Windows.Visibility.Visible;
+            BtnCancelDownload.Visibility = System.Windows.Visibility.Hidden;
         }
 
         /// <summary>

@@ -178,6 +178,42 @@ namespace MyTube6
 
         }
 
+        /// <summary>
+        /// Must run before ParseUrl and before the local player is used: the parser core, the
+        /// worker, the queue and the player are created here.
+        /// </summary>
+        public void InitControl()
+        {
+            // Url Parser Worker
+            vsites2CoreDownload = new VideoSites2Core(false);
+            vsites2CoreDownload.Init();
+
+            WorkerUrlParser = new BackgroundWorker();
+            WorkerUrlParser.DoWork += new DoWorkEventHandler(WorkerUrlParser_DoWork);
+            WorkerUrlParser.RunWorkerCompleted += new RunWorkerCompletedEventHandler(WorkerUrlParser_RunWorkerCompleted);
+
+            linkQueue = new Queue();
+
+            // Player: draws into a WinForms PictureBox hosted in borderLocalPlayer
+            host = new System.Windows.Forms.Integration.WindowsFormsHost();
+            picBox = new System.Windows.Forms.PictureBox();
+            host.Child = picBox;
+            borderLocalPlayer.Child = host;
+            picBoxHwnd = picBox.Handle;
+
+            try
+            {
+                oPlayer = new HDX4MediaPlayer2Impl(picBoxHwnd.ToInt32());
+            }
+            catch (Exception)
+            {
+            }
+
+            // full screen: a double click on the picture toggles it
+            fFullscreen = new WindowMonitor.DeviceVolumeMonitor(picBoxHwnd);
+            fFullscreen.MouseDoubleClick += new WindowMonitor.MouseDoubleClickHandler(wndMouseDoubleClick);
+        }
+
         public void CloseControl()
         {
 
@@ -295,7 +331,7 @@ namespace MyTube6
             }
         }
 
-        private VideoFileListData.VideoFileListItem addVideoFile(string sInputFile)
+        internal VideoFileListData.VideoFileListItem addVideoFile(string sInputFile)
         {
             VideoFileListData.VideoFileListItem videoFile = new VideoFileListData.VideoFileListItem();
 

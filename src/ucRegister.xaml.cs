@@ -380,6 +380,17 @@ namespace MyTube6
 
         private void btnContinueDemo_Click(object sender, RoutedEventArgs e)
         {
+            // only a running demo goes on to the views; an expired one stays locked
+            try
+            {
+                if (oRegSys.RegState == Ralbevel.Registration.RegSys.RegStates.FREEDEMO ||
+                    oRegSys.RegState == Ralbevel.Registration.RegSys.RegStates.REGISTEREDDEMO)
+                {
+                    mainWindow.borderRight.IsEnabled = true;
+                    mainWindow.BtnSidebarSearch_Click(null, null);
+                }
+            }
+            catch { }
         }
 
         // Copy Clipboard Button is clicked

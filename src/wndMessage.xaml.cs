@@ -99,7 +99,7 @@ namespace MyTube6
 
         private void BtnClose_Click(object sender, RoutedEventArgs e)
         {
-
+            DialogResult = false;
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)

@@ -76,6 +76,7 @@ namespace MyTube6
         }//*******************************************************************************************************************************
         private void BtnClose_Click(object sender, RoutedEventArgs e)
         {
+            this.Close();
         }//*******************************************************************************************************************************
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {

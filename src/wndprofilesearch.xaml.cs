@@ -133,6 +133,7 @@ namespace MyTube6
         }//************************************************************************************************************************************************************************************
         private void BtnClose_Click(object sender, RoutedEventArgs e)
         {
+            this.DialogResult = false;
         }//*******************************************************************************************************************************
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {//download all checked entries

@@ -1,4 +1,3 @@
-using HDX4VideoSites.UpdateXmlClasses;
 using System;
 using System.Windows;
 using System.Windows.Controls;
