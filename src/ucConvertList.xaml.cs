@@ -186,16 +186,8 @@ namespace MyTube6
                 sTargetFile = mainWindow.ctrlDownloadList.txtOutputPath.Text + video.FileName + " (1)" + sTargetExt;
             }
 
-            try
-            {
-                oConverter.ConvertAsync(video.FileLink, sTargetFile);
-            }
-            catch (System.Exception)
-            {
-                SetFailed(video);
-                this.iConvertIndex++;
-                ConvertVideo();
-            }
+            // A converter that can't start reports it through ConvertCompleted.
+            oConverter.ConvertAsync(video.FileLink, sTargetFile);
         }
 
         /// <summary>
