@@ -1,4 +1,3 @@
-// Stands in for the download list's WebClient with cookies, which the sources name but do not hold.
 using System;
 using System.Net;
 

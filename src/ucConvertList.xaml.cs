@@ -26,6 +26,10 @@ namespace MyTube6
         /// profile when the run starts.
         /// </summary>
         String sTargetExt;
+        /// <summary>
+        /// The checked profile file, handed to the converter with each conversion.
+        /// </summary>
+        String sProfileFile;
 
         public ucConvertList()
         {
@@ -121,6 +125,7 @@ namespace MyTube6
                 xmlDoc.Load(xmlFilePath);
                 XmlNode ext = xmlDoc.DocumentElement.SelectSingleNode("m_CmFile/sFileExt/@defValue");
                 sTargetExt = ext.Value;
+                sProfileFile = xmlFilePath;
             }
             catch (System.Exception)
             {
@@ -187,7 +192,7 @@ namespace MyTube6
             }
 
             // A converter that can't start reports it through ConvertCompleted.
-            oConverter.ConvertAsync(video.FileLink, sTargetFile);
+            oConverter.ConvertAsync(video.FileLink, sTargetFile, sProfileFile);
         }
 
         /// <summary>

@@ -389,7 +389,7 @@ namespace MyTube6
         private void listLocalPlayer_KeyDown(object sender, KeyEventArgs e)
         {
             // Alt + C
-            if (Keyboard.Modifiers == ModifierKeys.Alt && e.Key == Key.C)
+            if (Keyboard.Modifiers == ModifierKeys.Alt && e.SystemKey == Key.C)
             {
                 menuLocAddConvert_Click(null, null);
             }
@@ -647,7 +647,7 @@ namespace MyTube6
         private void listWebPlayer_KeyDown(object sender, KeyEventArgs e)
         {
             // Alt + D
-            if (Keyboard.Modifiers == ModifierKeys.Alt && e.Key == Key.D)
+            if (Keyboard.Modifiers == ModifierKeys.Alt && e.SystemKey == Key.D)
             {
                 menuWebAddDownload_Click(null, null);
             }
@@ -917,6 +917,9 @@ namespace MyTube6
         {
             // The sizes are truncated to whole pixels and are 0 before the control has been laid
             // out.
+            if (oPlayer == null)
+                return;
+
             oPlayer.SetWindowSize((int)(borderLocalPlayer.ActualWidth), (int)(borderLocalPlayer.ActualHeight));
         }
 

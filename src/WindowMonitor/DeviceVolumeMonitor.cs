@@ -1,5 +1,3 @@
-// Stands in for the window monitor the player list names (WindowMonitor.DeviceVolumeMonitor),
-// which the sources do not hold: it watches the local player's window for a left double click.
 using System;
 using System.Windows.Forms;
 
