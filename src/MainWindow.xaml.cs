@@ -505,6 +505,7 @@ namespace MyTube6
 
                     key.SetValue("LastX", dWindowLastX, RegistryValueKind.DWord);
                     key.SetValue("LastY", dWindowLastY, RegistryValueKind.DWord);
+                    key.Close();
 
                 }
                 catch
@@ -866,6 +867,8 @@ namespace MyTube6
                 response = (System.Net.FtpWebResponse)ftpRequest.GetResponse();
                 System.IO.StreamReader sr = new System.IO.StreamReader(response.GetResponseStream());
                 sNLST = sr.ReadToEnd();
+                sr.Close();
+                response.Close();
             }
             catch
             {

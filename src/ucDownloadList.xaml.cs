@@ -28,6 +28,7 @@ namespace MyTube6
         HDX4VideoSites.VideoSites2.VideoSites2Core vsites2CoreDownload;
         HDX4VideoSites.VideoSites2.VideoItem2 vsites2ResultItem;
         String sCurInputUrl;
+        String sCurInputPortal;
         String vsites2ResultUrl;
 
         /// <summary>
@@ -58,8 +59,8 @@ namespace MyTube6
         BackgroundWorker WorkerUrlParser;
         String sCurPortal;
         /// <summary>
-        /// Holds URLs waiting to be parsed. They are enqueued on the UI thread and dequeued in
-        /// DoWork.
+        /// Holds URLs waiting to be parsed, each with its portal logo. They are enqueued on the UI
+        /// thread and dequeued in DoWork.
         /// </summary>
         Queue linkQueue;
 
@@ -144,6 +145,7 @@ namespace MyTube6
                 // An unreadable or missing OutputPath falls through to the default folder below.
                 sOutputPath = null;
             }
+            if (oKey != null) oKey.Close();
             if (sOutputPath == null)
             {
                 try
@@ -197,7 +199,7 @@ namespace MyTube6
             WorkerUrlParser.DoWork += new DoWorkEventHandler(WorkerUrlParser_DoWork);
             WorkerUrlParser.RunWorkerCompleted += new RunWorkerCompletedEventHandler(WorkerUrlParser_RunWorkerCompleted);
 
-            linkQueue = new Queue();
+            linkQueue = Queue.Synchronized(new Queue());
         }
 
         public void CloseControl()
@@ -221,6 +223,7 @@ namespace MyTube6
             catch (System.Exception)
             {
             }
+            oKey.Close();
         }
 
         private bool IntToBool(int i)
@@ -255,9 +258,6 @@ namespace MyTube6
 
         public void ParseUrl(String inputurl)
         {
-            //Check if already in parsing process            
-            if (WorkerUrlParser.IsBusy) return;
-
             if (inputurl.Contains("nicovideo.jp"))
             {
                 // Nico links need both an e-mail address and a password. Without them a message is
@@ -370,9 +370,9 @@ namespace MyTube6
 
             //Download is supported, continue
 
-            linkQueue.Enqueue(inputurl);
+            linkQueue.Enqueue(new String[] { inputurl, sCurPortal });
 
-            //Check again if already in parsing process, because link may have been pasted at a bad moment
+            //A parse in progress takes the queued link when it is done
             if (WorkerUrlParser.IsBusy) return;
 
             WorkerUrlParser.RunWorkerAsync();                
@@ -382,8 +382,10 @@ namespace MyTube6
         {
             // Runs on the worker thread and takes exactly one URL per run. The results go into
             // fields that RunWorkerCompleted reads back on the UI thread.
-            String inputurl = (String)(linkQueue.Dequeue());
+            String[] link = (String[])(linkQueue.Dequeue());
+            String inputurl = link[0];
             sCurInputUrl = inputurl;
+            sCurInputPortal = link[1];
 
             // Reset on every run because the field keeps the previous run's result.
             queryResult = MyTubeQueryResult.LinkFound;
@@ -614,7 +616,7 @@ namespace MyTube6
             // For example, ".flv" becomes "FLV" as the format label.
             String sFileExt = video.FileExt.ToUpper();
             video.FileFormat = sFileExt.Replace(".", "");
-            video.PortalLogo = sCurPortal;
+            video.PortalLogo = sCurInputPortal;
 
             video.IsSelected = true;
             video.ProgressValue = 0;
@@ -800,24 +802,25 @@ namespace MyTube6
                 DownloadData.FlashVideo video = ((ObservableCollection<DownloadData.FlashVideo>)this.listViewDownload.ItemsSource)[this.iDownloadIndex];
                 try
                 {
-                    XmlNode node = mainWindow.g_xmlLangRoot.SelectSingleNode(@"/MyTube/Messages/@TXT_STATUS_DONE");
+                    // A failed download shows the failure instead.
+                    XmlNode node = mainWindow.g_xmlLangRoot.SelectSingleNode(e.Error == null ? @"/MyTube/Messages/@TXT_STATUS_DONE" : @"/MyTube/Download/@TXT_INFO_FAILED");
                     video.Status = node.Value;
                 }
                 catch
                 { }
-                video.ProgressValue = 100;
+                video.ProgressValue = (e.Error == null) ? 100 : 0;
 
                 // Clearing the check means a later Download click no longer counts this item as
-                // checked.
-                video.IsSelected = false;
+                // checked. A failed download stays checked.
+                video.IsSelected = (e.Error != null);
                 video.IsDownloading = false;
 
-                //Add file to queue etc
-                if (checkBoxAddConvert.IsChecked == true)
+                //Add file to queue etc, not a failed download
+                if (e.Error == null && checkBoxAddConvert.IsChecked == true)
                 {
                     mainWindow.ctrlConvertList.AddFromDownload(sCurDownloadPath);
                 }
-                if (checkBoxAddPlaylist.IsChecked == true)
+                if (e.Error == null && checkBoxAddPlaylist.IsChecked == true)
                 {
                     mainWindow.ctrlPlayList.AddFromDownload(sCurDownloadPath);
                 }

@@ -37,6 +37,7 @@ namespace MyTube6
         private VideoSites2Core vsites2CoreDownload;
         private VideoItem2 vsites2ResultItem;
         private string sCurInputUrl;
+        private string sCurInputPortal;
         private string vsites2ResultUrl;
         private enum MyTubeQueryResult
         {
@@ -57,7 +58,8 @@ namespace MyTube6
         private string sCurPortal;
 
         /// <summary>
-        /// Filled on the UI thread in ParseUrl and emptied one URL per DoWork run.
+        /// Filled on the UI thread in ParseUrl, a URL with its portal logo, and emptied one URL
+        /// per DoWork run.
         /// </summary>
         private Queue linkQueue;
 
@@ -192,7 +194,7 @@ namespace MyTube6
             WorkerUrlParser.DoWork += new DoWorkEventHandler(WorkerUrlParser_DoWork);
             WorkerUrlParser.RunWorkerCompleted += new RunWorkerCompletedEventHandler(WorkerUrlParser_RunWorkerCompleted);
 
-            linkQueue = new Queue();
+            linkQueue = Queue.Synchronized(new Queue());
 
             // Player: draws into a WinForms PictureBox hosted in borderLocalPlayer
             host = new System.Windows.Forms.Integration.WindowsFormsHost();
@@ -567,6 +569,7 @@ namespace MyTube6
                 ;
             }
 
+            XmlTextReader reader = null;
             try
             {
                 // Mtpl-Datei einlesen
@@ -575,7 +578,7 @@ namespace MyTube6
                 // added before the error stay in the list.
                 if (fi1.Exists)
                 {
-                    XmlTextReader reader = new XmlTextReader(dlg.FileName);
+                    reader = new XmlTextReader(dlg.FileName);
                     // Without a resolver, the reader does not fetch any external DTD or entity the
                     // file refers to.
                     reader.XmlResolver = null;
@@ -634,6 +637,9 @@ namespace MyTube6
             }
             catch
             {
+                // The file is released after a read error too.
+                if (reader != null)
+                    reader.Close();
             }
 
         }
@@ -994,18 +1000,14 @@ namespace MyTube6
         }
 
         /// <summary>
-        /// Entry point for adding a web URL. It is ignored while a previous lookup is still
-        /// running. The portal logo is chosen by substring, and the first match in the chain below
-        /// wins, so the order matters when a URL contains more than one name. The logo is kept in
-        /// sCurPortal until AddVideoToWebPlayer reads it. A missing MyTube.xml throws out of this
-        /// method.
+        /// Entry point for adding a web URL. While a previous lookup is still running, it is
+        /// queued for the next run. The portal logo is chosen by substring, and the first match in
+        /// the chain below wins, so the order matters when a URL contains more than one name. The
+        /// logo is queued with the URL and kept in sCurInputPortal until AddVideoToWebPlayer reads
+        /// it. A missing MyTube.xml throws out of this method.
         /// </summary>
         public void ParseUrl(string inputurl)
         {
-            // Ist die vorherige Suche noch nicht fertig, returnen
-            if (WorkerUrlParser.IsBusy)
-                return;
-
             // XML-Datei einlesen
             string sAppRootPath = System.AppDomain.CurrentDomain.BaseDirectory;
             sAppRootPath += "MyTube.xml";
@@ -1043,22 +1045,24 @@ namespace MyTube6
             else
                 this.sCurPortal = "pack://application:,,,/Images/Logos/LogoMediathek.png";
 
-            // Only reached when the worker is idle, so the queue gets a new URL only between runs.
-            this.linkQueue.Enqueue(inputurl);
+            // A running lookup takes the queued URL when it is done.
+            this.linkQueue.Enqueue(new string[] { inputurl, sCurPortal });
             if (!(WorkerUrlParser.IsBusy))
                 WorkerUrlParser.RunWorkerAsync();
         }
 
         /// <summary>
         /// Runs on a worker thread. It hands its outcome to RunWorkerCompleted only through the
-        /// fields queryResult, sCurInputUrl, vsites2ResultItem and vsites2ResultUrl. It takes
-        /// exactly one URL from the queue per run.
+        /// fields queryResult, sCurInputUrl, sCurInputPortal, vsites2ResultItem and
+        /// vsites2ResultUrl. It takes exactly one URL from the queue per run.
         /// </summary>
         private void WorkerUrlParser_DoWork(object sender, DoWorkEventArgs e)
         {
-            string sInputUrl = (string)(this.linkQueue.Dequeue());
+            string[] link = (string[])(this.linkQueue.Dequeue());
+            string sInputUrl = link[0];
             
             sCurInputUrl = sInputUrl;
+            sCurInputPortal = link[1];
             queryResult = MyTubeQueryResult.LinkFound;
 
             // Vsites2 Url parsen
@@ -1069,7 +1073,8 @@ namespace MyTube6
                 queryResult = MyTubeQueryResult.OtherError;
                 return;
             }
-            if (analyseResult.Type == QueryStringType2.NewsGroup)
+            // Only single videos are looked up; news groups and playlists are failures.
+            if (analyseResult.Type != QueryStringType2.Video)
             {
                 queryResult = MyTubeQueryResult.OtherError;
                 return;
@@ -1131,7 +1136,7 @@ namespace MyTube6
                     string sTitle1 = vsites2ResultItem.Title;
                     // Titles longer than 40 characters are cut for the status line. A 55-character
                     // title shows as its first 40 characters plus "...", 43 in total.
-                    if (sTitle1.Length > 40)
+                    if (sTitle1 != null && sTitle1.Length > 40)
                     {
                         sTitle1 = sTitle1.Remove(40);
                         sTitle1 += "...";
@@ -1144,7 +1149,7 @@ namespace MyTube6
                     AddVideoToWebPlayer();
                     xNode = root.SelectSingleNode("/MyTube/Messages/@MSG_PLAYLIST_ADDED");
                     string sTitle2 = vsites2ResultItem.Title;
-                    if (sTitle2.Length > 40)
+                    if (sTitle2 != null && sTitle2.Length > 40)
                     {
                         sTitle2 = sTitle2.Remove(40);
                         sTitle2 += "...";
@@ -1243,7 +1248,7 @@ namespace MyTube6
             string sFormat = newFlashVideo.FileExt.ToUpper();
             newFlashVideo.FileFormat = sFormat.Replace(".", "");
             // Uses the logo chosen in ParseUrl for the URL that started this lookup.
-            newFlashVideo.PortalLogo = this.sCurPortal;
+            newFlashVideo.PortalLogo = this.sCurInputPortal;
             newFlashVideo.IsSelected = true;
             newFlashVideo.ProgressValue = 0.0;
             newFlashVideo.Status = "-";

@@ -111,6 +111,8 @@ namespace MyTube6
 				CheckPortalSelection();
 			}
 			catch (Exception) { }
+
+			if (appKey != null) appKey.Close();
 		}
 
 		public void CloseControl()
@@ -135,6 +137,7 @@ namespace MyTube6
 				}
 			}
 			catch (Exception) { }
+			appKey.Close();
 		}
 
 		private bool IntToBool(int i)
@@ -284,8 +287,17 @@ namespace MyTube6
 				gridSearching.Visibility = Visibility.Hidden;
 				bSearching = false;
 				bParserCanceled = false;
+
+				// The hits found up to the cancel are shown.
+				txtSearchListCount.Text = vpSearchResults.ToString();
+				txtSearchListSearching.Visibility = Visibility.Hidden;
+				txtSearchListHits.Visibility = Visibility.Visible;
+				txtSearchListCount.Visibility = Visibility.Visible;
 				return;
 			}
+
+			// the completed handler hid the progress wheel; it shows until the last portal is done
+			gridSearching.Visibility = Visibility.Visible;
 
 			// local vars
 			vsites2HDSearch = false;
@@ -722,7 +734,8 @@ namespace MyTube6
 				// portal
 				int iNumberOfVideos = 0;
 				// Results can hold several portals. All their videos go under the one separator
-				// and are counted together.
+				// and are counted together. A failed search left no result and counts as no hits.
+				if (vsites2Result != null)
 				foreach (KeyValuePair<String, HDX4VideoSites.VideoSites2.VideoSearchResult2> portal in vsites2Result.Results)
 				{
 					// portal->videos
@@ -785,7 +798,7 @@ namespace MyTube6
 			{
 				// VideoSites2
 				// videos
-				for (int b = 0; b < vsites2PortalResult.Videos.Count; b++)
+				for (int b = 0; vsites2PortalResult != null && b < vsites2PortalResult.Videos.Count; b++)
 				{
 					// add item and get pointer to it
 					ucSearchListItem listItem = new ucSearchListItem();
@@ -831,7 +844,7 @@ namespace MyTube6
 					// add item in list
 					listSearchResults.Items.Add(listItem);
 				}
-				vpItemsPerPortal = vsites2PortalResult.Videos.Count;
+				vpItemsPerPortal = (vsites2PortalResult == null) ? 0 : vsites2PortalResult.Videos.Count;
 				if ((vpItemsPerPortal <= 0) && (bFound == false))
 					listSearchResults.Items.Add(msgNoHits);
 			}
@@ -883,6 +896,8 @@ namespace MyTube6
 
 			//start the fade out
 			Storyboard sb = this.FindResource("messageHide") as Storyboard;
+			// The storyboard is a shared resource, so the handler is added only once.
+			sb.Completed -= new EventHandler(sb_Completed);
 			sb.Completed += new EventHandler(sb_Completed);
 			sb.Begin();
 		}

@@ -162,6 +162,7 @@ namespace MyTube6
             }
             catch (Exception)
             { }
+            myProcess.Dispose();
         }
 
         #endregion

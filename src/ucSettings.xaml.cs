@@ -145,6 +145,8 @@ namespace MyTube6
                 }
             }
             #endregion
+
+            if (rk != null) rk.Close();
         }
         #endregion
 
@@ -208,6 +210,7 @@ namespace MyTube6
                 rkUser.SetValue("iAudioProfile", i, RegistryValueKind.DWord);
             }
             catch (Exception) { }
+            rkUser.Close();
         }
         #endregion
 
@@ -834,6 +837,17 @@ namespace MyTube6
             xmlNode = xmlNode.FirstChild;
             XmlNode xmlChannels = xmlNode.SelectSingleNode("eStereoMode/@dwUserChoice");
             XmlNode xmlSamplerate = xmlNode.SelectSingleNode("vSampletrate/@lUserChoice");
+            try
+            {
+                // Mono is written as "3" and stereo as "0", as in SaveAudioProfile.
+                if (comboChannels.SelectedIndex == 0)
+                    xmlChannels.Value = "3";
+                else
+                    xmlChannels.Value = "0";
+            }
+            catch { }
+            if (xmlSamplerate != null)
+                xmlSamplerate.Value = comboSamplerate.SelectedIndex.ToString();
 
             // newValue is the index of the tick equal to the slider value. If no tick matches, it
             // ends at the last index; with no ticks it stays 0.
@@ -1053,9 +1067,11 @@ namespace MyTube6
             {
                 xmlBitrate.Value = newValue.ToString();
             }
-            // In stereo the trimmed slider starts at entry 3 of the full list, so 3 is added back.
-            // Example: the second remaining tick gives newValue 1, which is stored as 4.
-            if (comboChannelsAudioOnly.SelectedIndex == 1)
+            // In stereo a six-entry list was trimmed to start at entry 3 of the full list, so 3 is
+            // added back. Example: the second remaining tick gives newValue 1, which is stored as 4.
+            XmlNode xmlBitrateList = xmlNode.SelectSingleNode("vBitrate/@vlValues");
+            if (comboChannelsAudioOnly.SelectedIndex == 1 && xmlBitrateList != null
+                && Regex.Matches(xmlBitrateList.Value, @"(\w)([^;]*)").Count == 6)
             {
                 int diff = newValue + 3;
                 if (xmlBitrate != null)

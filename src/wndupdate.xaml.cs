@@ -169,7 +169,13 @@ namespace MyTube6
                 {
                     // dont have an update because we canceled or the download failed
                     mainWindow.g_sUpdateInstaller = null;
-                    DialogResult = false;
+                    try
+                    {
+                        DialogResult = false;
+                    }
+                    catch
+                    {// closing the window canceled the download, so it is closed already
+                    }
                 }
                 else
                 {

@@ -468,7 +468,7 @@ namespace MyGuiTools
                             }
 
                             // Once a file has matched the language tag, bHelpstart stops the
-                            // English names from replacing it.
+                            // English names from replacing it. An empty tag matches no file.
                             if (!bHelpstart)
                             {
                                 if (fileInfo1.Name.ToLower().StartsWith("en-US".ToLower()) || fileInfo1.Name.ToLower().EndsWith("en-US.chm".ToLower()))
@@ -490,7 +490,7 @@ namespace MyGuiTools
 
 
 
-                            if (fileInfo1.Name.ToLower().StartsWith(sHelpFileLanguageExtention.ToLower()) || fileInfo1.Name.ToLower().EndsWith(sHelpFileLanguageExtention.ToLower() + ".chm"))
+                            if (sHelpFileLanguageExtention.Length > 0 && (fileInfo1.Name.ToLower().StartsWith(sHelpFileLanguageExtention.ToLower()) || fileInfo1.Name.ToLower().EndsWith(sHelpFileLanguageExtention.ToLower() + ".chm")))
                             {
                                 sStartHelpFile = fileInfo1.Name;
                                 bHelpstart = true;
@@ -533,7 +533,7 @@ namespace MyGuiTools
 
 
 
-                                if (fileInfo1.Name.ToLower().StartsWith(sHelpFileLanguageExtention.ToLower()) || fileInfo1.Name.ToLower().EndsWith(sHelpFileLanguageExtention.ToLower() + ".chm"))
+                                if (sHelpFileLanguageExtention.Length > 0 && (fileInfo1.Name.ToLower().StartsWith(sHelpFileLanguageExtention.ToLower()) || fileInfo1.Name.ToLower().EndsWith(sHelpFileLanguageExtention.ToLower() + ".chm")))
                                 {
                                     sStartHelpFile = fileInfo1.Name;
                                     bHelpstart = true;
@@ -589,7 +589,7 @@ namespace MyGuiTools
 
 
 
-                            if (fileInfo1.Name.ToLower().StartsWith(sHelpFileLanguageExtention.ToLower()) || fileInfo1.Name.ToLower().EndsWith(sHelpFileLanguageExtention.ToLower() + ".pdf"))
+                            if (sHelpFileLanguageExtention.Length > 0 && (fileInfo1.Name.ToLower().StartsWith(sHelpFileLanguageExtention.ToLower()) || fileInfo1.Name.ToLower().EndsWith(sHelpFileLanguageExtention.ToLower() + ".pdf")))
                             {
                                 sStartHelpFile = fileInfo1.Name;
                                 bHelpstart = true;
@@ -631,7 +631,7 @@ namespace MyGuiTools
 
 
 
-                                if (fileInfo1.Name.ToLower().StartsWith(sHelpFileLanguageExtention.ToLower()) || fileInfo1.Name.ToLower().EndsWith(sHelpFileLanguageExtention.ToLower() + ".pdf"))
+                                if (sHelpFileLanguageExtention.Length > 0 && (fileInfo1.Name.ToLower().StartsWith(sHelpFileLanguageExtention.ToLower()) || fileInfo1.Name.ToLower().EndsWith(sHelpFileLanguageExtention.ToLower() + ".pdf")))
                                 {
                                     sStartHelpFile = fileInfo1.Name;
                                     bHelpstart = true;
@@ -681,6 +681,7 @@ namespace MyGuiTools
             catch
             {
             }
+            pWord.Dispose();
         }
 
 

@@ -13,7 +13,9 @@ namespace MyTube.Tests
     public class MyAppHelperTests : IDisposable
     {
         const string c_sRegKey = "Software\\Ralbevel Media\\MyTube";
+        static readonly string[] c_sHelpLanguages = { "de-DE", "fr-FR", "en-US", "es-ES", "it-IT", "nl-NL", "pl-PL", "pt-PT", "sv-SE" };
         readonly string sInstallXml = AppDomain.CurrentDomain.BaseDirectory + "install.xml";
+        readonly string sOpened = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "opened.txt");
 
         public MyAppHelperTests()
         {
@@ -23,8 +25,22 @@ namespace MyTube.Tests
         public void Dispose()
         {
             File.Delete(sInstallXml);
+            File.Delete(sOpened);
+            foreach (string sHelpFile in HelpFiles())
+            {
+                File.Delete(sHelpFile);
+            }
             Registry.CurrentUser.DeleteSubKeyTree(c_sRegKey, false);
             Registry.LocalMachine.DeleteSubKeyTree(c_sRegKey, false);
+        }
+
+        System.Collections.Generic.IEnumerable<string> HelpFiles()
+        {
+            foreach (string sLanguage in c_sHelpLanguages)
+            {
+                yield return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, sLanguage + ".chm");
+                yield return AppDomain.CurrentDomain.BaseDirectory + sLanguage + ".chm";
+            }
         }
 
         void SetValue(RegistryKey oRoot, string sName, object oValue)
@@ -83,6 +99,29 @@ namespace MyTube.Tests
 
             DeleteValue(Registry.LocalMachine, "LanguageId");
             Assert.Equal("1031", oHelper.GetInstallLanguage());
+        }
+
+        [Fact]
+        public void HelpOpensTheEnglishFileAmongSeveralLanguages()
+        {
+            // Each help file is a script that writes down its own path when the shell starts it.
+            // OpenHelp lists the files in the folder and starts BaseDirectory + name, which under
+            // the test host lacks the trailing separator, so the script stands at both places.
+            File.Delete(sOpened);
+            foreach (string sHelpFile in HelpFiles())
+            {
+                File.WriteAllText(sHelpFile, "#!/bin/sh\necho \"$0\" > \"" + sOpened + "\"\n");
+                System.Diagnostics.Process.Start("chmod", "+x \"" + sHelpFile + "\"").WaitForExit();
+            }
+
+            new MyAppHelper().OpenHelp();
+
+            for (int i = 0; i < 100 && !File.Exists(sOpened); i++)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+            System.Threading.Thread.Sleep(100);
+            Assert.EndsWith("en-US.chm", File.ReadAllText(sOpened).Trim());
         }
     }
 }
