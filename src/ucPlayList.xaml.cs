@@ -356,9 +356,9 @@ namespace MyTube6
             return videoFile;
         }
 
-        public void AddFromDownload(string sInputUrl)
+        public void AddFromDownload(string sInputFile)
         {
-            VideoFileListData.VideoFileListItem newFile = addVideoFile(sInputUrl);
+            VideoFileListData.VideoFileListItem newFile = addVideoFile(sInputFile);
 
             (listLocalPlayer.ItemsSource as ObservableCollection<VideoFileListData.VideoFileListItem>).Add(newFile);
         }
@@ -414,10 +414,10 @@ namespace MyTube6
                 return;
 
             // Selektierten Item durchlaufen
-            VideoFileListData.VideoFileListItem tempMenu = (VideoFileListData.VideoFileListItem)listLocalPlayer.SelectedItem;
+            VideoFileListData.VideoFileListItem selectedItem = (VideoFileListData.VideoFileListItem)listLocalPlayer.SelectedItem;
             // Only SelectedItem, the first selected entry, is sent to the conversion list, even
             // when several are selected.
-            mainWindow.ctrlConvertList.AddFromDownload(tempMenu.FileLink);
+            mainWindow.ctrlConvertList.AddFromDownload(selectedItem.FileLink);
 
             // Statusmeldung
             wndMessage msgbox = new wndMessage();
@@ -557,12 +557,12 @@ namespace MyTube6
             {
 
             }
-            string sDefaultFile = "http://player.videoplayer.example/fp.php?width=520&height=320&autoplay=true&controls=true&logo=false&playlist=false&url=";
+            string sPlayerBaseUrl = "http://player.videoplayer.example/fp.php?width=520&height=320&autoplay=true&controls=true&logo=false&playlist=false&url=";
             try
             {
                 // Loads the player page with an empty url parameter so it no longer shows the
                 // previous list's video.
-                frameWebPlayer.Source = new Uri(sDefaultFile);
+                frameWebPlayer.Source = new Uri(sPlayerBaseUrl);
             }
             catch
             {
@@ -573,22 +573,21 @@ namespace MyTube6
             try
             {
                 // Mtpl-Datei einlesen
-                FileInfo fi1 = new FileInfo(dlg.FileName);
+                FileInfo fi = new FileInfo(dlg.FileName);
                 // A missing file leaves the list cleared. Any read error is swallowed, and entries
                 // added before the error stay in the list.
-                if (fi1.Exists)
+                if (fi.Exists)
                 {
                     reader = new XmlTextReader(dlg.FileName);
                     // Without a resolver, the reader does not fetch any external DTD or entity the
                     // file refers to.
                     reader.XmlResolver = null;
-                    string yTitle = "";
-                    string yInputUrl = "";
-                    string yFile = "";
+                    string sTitle = "";
+                    string sInputUrl = "";
+                    string sFile = "";
                     string sPortal = "";
                     string sDuration = "";
 
-                    int iNumElems = 0;
                     while (reader.Read())
                     {
                         if (reader.NodeType == XmlNodeType.Element)
@@ -596,19 +595,17 @@ namespace MyTube6
                             if (reader.Name != "ListItem")
                                 continue;
 
-                            int iAttrCount = reader.AttributeCount;
-
                             // X = Y
                             reader.MoveToAttribute("Title");
                             // Only ListItem elements are read, and each needs all five attributes,
                             // written in the same order as by BtnSaveList_Click.
-                            yTitle = reader.ReadContentAsString();
+                            sTitle = reader.ReadContentAsString();
 
                             reader.MoveToAttribute("InputUrl");
-                            yInputUrl = reader.ReadContentAsString();
+                            sInputUrl = reader.ReadContentAsString();
 
                             reader.MoveToAttribute("FlvLink");
-                            yFile = reader.ReadContentAsString();
+                            sFile = reader.ReadContentAsString();
 
                             reader.MoveToAttribute("Portal");
                             sPortal = reader.ReadContentAsString();
@@ -617,17 +614,15 @@ namespace MyTube6
                             sDuration = reader.ReadContentAsString();
 
                             DownloadData.FlashVideo videoItem = new DownloadData.FlashVideo();
-                            videoItem.FileName = yTitle;
-                            videoItem.InputUrl = yInputUrl;
-                            videoItem.FileLink = yFile;
+                            videoItem.FileName = sTitle;
+                            videoItem.InputUrl = sInputUrl;
+                            videoItem.FileLink = sFile;
                             videoItem.PortalLogo = sPortal;
                             videoItem.DetailDuration = sDuration;
                             // Loaded entries start selected, like entries added through
                             // AddVideoToWebPlayer.
                             videoItem.IsSelected = true;
                             (listWebPlayer.ItemsSource as ObservableCollection<DownloadData.FlashVideo>).Add(videoItem);
-
-                            iNumElems++;
 
                         }
                     }
@@ -676,11 +671,11 @@ namespace MyTube6
                 return;
 
             // Selektierten Item durchlaufen
-            DownloadData.FlashVideo tempMenu = (DownloadData.FlashVideo)listWebPlayer.SelectedItem;
+            DownloadData.FlashVideo selectedItem = (DownloadData.FlashVideo)listWebPlayer.SelectedItem;
 
             // Sends the page URL, not the resolved FileLink, so the download list resolves the
             // video on its own.
-            mainWindow.ctrlDownloadList.ParseUrl(tempMenu.InputUrl);
+            mainWindow.ctrlDownloadList.ParseUrl(selectedItem.InputUrl);
 
             // Statusmeldung
             wndMessage msgbox = new wndMessage();
@@ -768,11 +763,11 @@ namespace MyTube6
 
                 // Base address of the embedded web player. The stream link is appended as the
                 // value of its last query parameter, url.
-                string sDefaultFile = "http://player.videoplayer.example/fp.php?width=520&height=320&autoplay=true&controls=true&logo=false&playlist=false&url=";
+                string sPlayerBaseUrl = "http://player.videoplayer.example/fp.php?width=520&height=320&autoplay=true&controls=true&logo=false&playlist=false&url=";
 
                 string sFlashUrl = tempItem.FileLink;
                 sFlashUrl = System.Web.HttpUtility.UrlEncode(sFlashUrl, System.Text.Encoding.ASCII);
-                string sPlayerUrl = sDefaultFile + sFlashUrl;
+                string sPlayerUrl = sPlayerBaseUrl + sFlashUrl;
 
                 try
                 {
@@ -838,26 +833,26 @@ namespace MyTube6
                 BtnPlayerPause.Visibility = Visibility.Visible;
 
                 // Spieldauer zu Anzeige bringen
-                double realylengt = 0.0;
-                oPlayer.GetPlayDuration(out realylengt);
+                double dPlayDuration = 0.0;
+                oPlayer.GetPlayDuration(out dPlayDuration);
 
-                if (realylengt > 0.0)
+                if (dPlayDuration > 0.0)
                 {
                     /* Duration */
-                    int iDuration = (int)realylengt;
-                    // The arithmetic works in seconds despite the variable names. The first
-                    // division yields whole minutes and the remainder yields seconds. The second
-                    // yields hours and the remainder yields minutes. Example: 3725 s → 62 min, 5 s
-                    // → 1 h, 2 min → "01:02:05". Hours are not wrapped at 24.
-                    int iHours = iDuration / 60; 	//Minuten rechnen
-                    iDuration %= 60;				//Sekunden rest
-                    int iDays = (iHours / 60); 		//Stunden rechnen (von Minuten ausgehend!)
-                    iHours %= 60;					//Minuten rest
+                    int iSeconds = (int)dPlayDuration;
+                    // The duration is in seconds. The first division yields whole minutes and the
+                    // remainder yields seconds. The second yields hours and the remainder yields
+                    // minutes. Example: 3725 s → 62 min, 5 s → 1 h, 2 min → "01:02:05". Hours are
+                    // not wrapped at 24.
+                    int iMinutes = iSeconds / 60; 	//Minuten rechnen
+                    iSeconds %= 60;				//Sekunden rest
+                    int iHours = (iMinutes / 60); 		//Stunden rechnen (von Minuten ausgehend!)
+                    iMinutes %= 60;					//Minuten rest
 
                     string strHours, strTotalMinutes, strTotalSeconds;
-                    strHours = string.Format("{0:D2}", iDays);
-                    strTotalMinutes = string.Format("{0:D2}", iHours);
-                    strTotalSeconds = string.Format("{0:D2}", iDuration);
+                    strHours = string.Format("{0:D2}", iHours);
+                    strTotalMinutes = string.Format("{0:D2}", iMinutes);
+                    strTotalSeconds = string.Format("{0:D2}", iSeconds);
 
                     string sDuration = strHours + ":" + strTotalMinutes + ":" + strTotalSeconds;
                     this.txtDuration.Text = sDuration;
@@ -1066,8 +1061,7 @@ namespace MyTube6
             queryResult = MyTubeQueryResult.LinkFound;
 
             // Vsites2 Url parsen
-            QueryStringTypeInformation analyseResult = null;
-            analyseResult = this.vsites2CoreDownload.AnalyzeQueryString(sInputUrl);
+            QueryStringTypeInformation analyseResult = this.vsites2CoreDownload.AnalyzeQueryString(sInputUrl);
             if (analyseResult == null)
             {
                 queryResult = MyTubeQueryResult.OtherError;
@@ -1210,19 +1204,19 @@ namespace MyTube6
             newFlashVideo.InputUrl = sCurInputUrl;
             
             // Search for QHD, ..., SD, clear other video links
-            int iResWidth = 0;
+            int iResArea = 0;
             int iResIndex = 0;
             // Picks the stream with the largest pixel count, X·Y. For example, 1280x720 = 921600
             // beats 640x360 = 230400. On a tie the earlier entry is kept. If every resolution is
             // 0x0, index 0 is used.
-            for (int iinf = 0; iinf < vsites2ResultItem.Videos.Count; iinf++)
+            for (int i = 0; i < vsites2ResultItem.Videos.Count; i++)
             {
-                Resolution2 res = vsites2ResultItem.Videos[iinf].Resolution;
+                Resolution2 res = vsites2ResultItem.Videos[i].Resolution;
                 int iResTemp = res.X * res.Y;
-                if (iResTemp > iResWidth)
+                if (iResTemp > iResArea)
                 {
-                    iResWidth = iResTemp;
-                    iResIndex = iinf;
+                    iResArea = iResTemp;
+                    iResIndex = i;
                 }
             }
             // With an empty Videos list the index 0 lookup throws here, so the method returns and
