@@ -163,11 +163,11 @@ namespace MyTube6
                 }
                 try
                 {
-                    String s;
+                    String sLastChar;
                     // Keeps only the last character. For example, "C:\Users\x\Videos" gives "s",
                     // so a backslash is appended before the subfolder name.
-                    s = sOutputPath.Remove(0, sOutputPath.Length - 1);
-                    if(s == "\\")
+                    sLastChar = sOutputPath.Remove(0, sOutputPath.Length - 1);
+                    if(sLastChar == "\\")
                     {
                         //Do nothing
                     }
@@ -390,22 +390,22 @@ namespace MyTube6
             // Reset on every run because the field keeps the previous run's result.
             queryResult = MyTubeQueryResult.LinkFound;
 
-            QueryStringTypeInformation iType = vsites2CoreDownload.AnalyzeQueryString(inputurl);
-            if (iType == null)
+            QueryStringTypeInformation queryType = vsites2CoreDownload.AnalyzeQueryString(inputurl);
+            if (queryType == null)
             {
                 queryResult = MyTubeQueryResult.OtherError;
                 return;
             }
 
             // Playlist links are not expanded here; they are reported as a failure.
-            if (iType.Type == HDX4VideoSites.VideoSites2.QueryStringType2.Playlist)
+            if (queryType.Type == HDX4VideoSites.VideoSites2.QueryStringType2.Playlist)
             {
                 queryResult = MyTubeQueryResult.OtherError;
                 return;
             }
             
             //Try to get a single video url
-            if (iType.Type == HDX4VideoSites.VideoSites2.QueryStringType2.Video)
+            if (queryType.Type == HDX4VideoSites.VideoSites2.QueryStringType2.Video)
             {
                 try
                 {
@@ -1035,8 +1035,8 @@ namespace MyTube6
 
             String sOutPath = folderDlg.SelectedPath;
             // Keeps the last character so that a trailing backslash is added only when missing.
-            String s2 = sOutPath.Remove(0, sOutPath.Length - 1);
-            if (s2 != "\\")
+            String sLastChar = sOutPath.Remove(0, sOutPath.Length - 1);
+            if (sLastChar != "\\")
             {
                 sOutPath += "\\";    //Personal folder does not use \
             }
