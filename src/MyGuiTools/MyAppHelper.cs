@@ -38,10 +38,10 @@ namespace MyGuiTools
 
             try
             {
-                System.Reflection.AssemblyTitleAttribute oFileInfoAttribute = (AssemblyTitleAttribute)System.Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(AssemblyTitleAttribute));
-                sTitle = oFileInfoAttribute.Title;
+                System.Reflection.AssemblyTitleAttribute oTitleAttribute = (AssemblyTitleAttribute)System.Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(AssemblyTitleAttribute));
+                sTitle = oTitleAttribute.Title;
             }
-            catch (System.Exception ex1)
+            catch (System.Exception)
             {
                 
             }
@@ -71,11 +71,11 @@ namespace MyGuiTools
 
             try
             {
-                System.Reflection.AssemblyTitleAttribute oFileInfoAttribute = (AssemblyTitleAttribute)System.Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(AssemblyTitleAttribute));
-                string sTitle = oFileInfoAttribute.Title;
+                System.Reflection.AssemblyTitleAttribute oTitleAttribute = (AssemblyTitleAttribute)System.Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(AssemblyTitleAttribute));
+                string sTitle = oTitleAttribute.Title;
                 sAppKey = "Software\\Ralbevel Media\\" + sTitle;
             }
-            catch (System.Exception ex1)
+            catch (System.Exception)
             {
                
             }
@@ -95,8 +95,8 @@ namespace MyGuiTools
 
             // This lookup is outside any try, so an assembly without an AssemblyTitleAttribute
             // makes this method throw.
-            System.Reflection.AssemblyTitleAttribute oFileInfoAttribute = (AssemblyTitleAttribute)System.Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(AssemblyTitleAttribute));
-            string sTitle = oFileInfoAttribute.Title;
+            System.Reflection.AssemblyTitleAttribute oTitleAttribute = (AssemblyTitleAttribute)System.Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(AssemblyTitleAttribute));
+            string sTitle = oTitleAttribute.Title;
             string sCompany = "Ralbevel Media";
 
             // BaseDirectory ends with a directory separator, so the file name is appended
@@ -180,8 +180,8 @@ namespace MyGuiTools
         {
             string sLanguageId = null;
 
-            System.Reflection.AssemblyTitleAttribute oFileInfoAttribute = (AssemblyTitleAttribute)System.Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(AssemblyTitleAttribute));
-            string sTitle = oFileInfoAttribute.Title;
+            System.Reflection.AssemblyTitleAttribute oTitleAttribute = (AssemblyTitleAttribute)System.Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(AssemblyTitleAttribute));
+            string sTitle = oTitleAttribute.Title;
             string sCompany = "Ralbevel Media";
 
 
@@ -402,8 +402,8 @@ namespace MyGuiTools
 
             string sHelpURL = null;
 
-            System.Reflection.AssemblyTitleAttribute oFileInfoAttribute = (AssemblyTitleAttribute)System.Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(AssemblyTitleAttribute));
-            string sTitle = oFileInfoAttribute.Title;
+            System.Reflection.AssemblyTitleAttribute oTitleAttribute = (AssemblyTitleAttribute)System.Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(AssemblyTitleAttribute));
+            string sTitle = oTitleAttribute.Title;
 
             string sCompany = "Ralbevel Media";
 
@@ -443,7 +443,7 @@ namespace MyGuiTools
 
            
 
-            Process pWord = new Process();
+            Process pHelp = new Process();
 
             System.IO.DirectoryInfo oDir = new System.IO.DirectoryInfo(installFilesDir);
 
@@ -459,29 +459,29 @@ namespace MyGuiTools
                     {
                         // GetFiles does not guarantee any order, so when several files qualify,
                         // the chosen one depends on enumeration order.
-                        foreach (System.IO.FileInfo fileInfo1 in filesInfo)
+                        foreach (System.IO.FileInfo fileInfo in filesInfo)
                         {
 
                             if (sStartHelpFile == null)
                             {
-                                sStartHelpFile = fileInfo1.Name;
+                                sStartHelpFile = fileInfo.Name;
                             }
 
                             // Once a file has matched the language tag, bHelpstart stops the
                             // English names from replacing it. An empty tag matches no file.
                             if (!bHelpstart)
                             {
-                                if (fileInfo1.Name.ToLower().StartsWith("en-US".ToLower()) || fileInfo1.Name.ToLower().EndsWith("en-US.chm".ToLower()))
+                                if (fileInfo.Name.ToLower().StartsWith("en-US".ToLower()) || fileInfo.Name.ToLower().EndsWith("en-US.chm".ToLower()))
                                 {
-                                    sStartHelpFile = fileInfo1.Name;
+                                    sStartHelpFile = fileInfo.Name;
                                 }
-                                if (fileInfo1.Name.ToLower().StartsWith("en-EN".ToLower()) || fileInfo1.Name.ToLower().EndsWith("en-EN.chm".ToLower()))
+                                if (fileInfo.Name.ToLower().StartsWith("en-EN".ToLower()) || fileInfo.Name.ToLower().EndsWith("en-EN.chm".ToLower()))
                                 {
-                                    sStartHelpFile = fileInfo1.Name;
+                                    sStartHelpFile = fileInfo.Name;
                                 }
-                                if (fileInfo1.Name.ToLower().StartsWith("en-GB".ToLower()) || fileInfo1.Name.ToLower().EndsWith("en-GB.chm".ToLower()))
+                                if (fileInfo.Name.ToLower().StartsWith("en-GB".ToLower()) || fileInfo.Name.ToLower().EndsWith("en-GB.chm".ToLower()))
                                 {
-                                    sStartHelpFile = fileInfo1.Name;
+                                    sStartHelpFile = fileInfo.Name;
                                 }
                             }
 
@@ -490,9 +490,9 @@ namespace MyGuiTools
 
 
 
-                            if (sHelpFileLanguageExtention.Length > 0 && (fileInfo1.Name.ToLower().StartsWith(sHelpFileLanguageExtention.ToLower()) || fileInfo1.Name.ToLower().EndsWith(sHelpFileLanguageExtention.ToLower() + ".chm")))
+                            if (sHelpFileLanguageExtention.Length > 0 && (fileInfo.Name.ToLower().StartsWith(sHelpFileLanguageExtention.ToLower()) || fileInfo.Name.ToLower().EndsWith(sHelpFileLanguageExtention.ToLower() + ".chm")))
                             {
-                                sStartHelpFile = fileInfo1.Name;
+                                sStartHelpFile = fileInfo.Name;
                                 bHelpstart = true;
                             }
                         }
@@ -513,19 +513,19 @@ namespace MyGuiTools
                         bool bHelpstart = false;
                         System.IO.FileInfo[] filesInfo = oDir.GetFiles("*.chm");
                         {
-                            foreach (System.IO.FileInfo fileInfo1 in filesInfo)
+                            foreach (System.IO.FileInfo fileInfo in filesInfo)
                             {
 
                                 if (sStartHelpFile == null)
                                 {
-                                    sStartHelpFile = fileInfo1.Name;
+                                    sStartHelpFile = fileInfo.Name;
                                 }
 
                                 if (!bHelpstart)
                                 {
-                                    if (fileInfo1.Name.ToLower().StartsWith("1033") || fileInfo1.Name.ToLower().EndsWith("1033.chm"))
+                                    if (fileInfo.Name.ToLower().StartsWith("1033") || fileInfo.Name.ToLower().EndsWith("1033.chm"))
                                     {
-                                        sStartHelpFile = fileInfo1.Name;
+                                        sStartHelpFile = fileInfo.Name;
                                     }
                                 }
 
@@ -533,9 +533,9 @@ namespace MyGuiTools
 
 
 
-                                if (sHelpFileLanguageExtention.Length > 0 && (fileInfo1.Name.ToLower().StartsWith(sHelpFileLanguageExtention.ToLower()) || fileInfo1.Name.ToLower().EndsWith(sHelpFileLanguageExtention.ToLower() + ".chm")))
+                                if (sHelpFileLanguageExtention.Length > 0 && (fileInfo.Name.ToLower().StartsWith(sHelpFileLanguageExtention.ToLower()) || fileInfo.Name.ToLower().EndsWith(sHelpFileLanguageExtention.ToLower() + ".chm")))
                                 {
-                                    sStartHelpFile = fileInfo1.Name;
+                                    sStartHelpFile = fileInfo.Name;
                                     bHelpstart = true;
                                 }
                             }
@@ -560,27 +560,27 @@ namespace MyGuiTools
                     bool bHelpstart = false;
                     System.IO.FileInfo[] filesInfo = oDir.GetFiles("*.pdf");
                     {
-                        foreach (System.IO.FileInfo fileInfo1 in filesInfo)
+                        foreach (System.IO.FileInfo fileInfo in filesInfo)
                         {
 
                             if (sStartHelpFile == null)
                             {
-                                sStartHelpFile = fileInfo1.Name;
+                                sStartHelpFile = fileInfo.Name;
                             }
 
                             if (!bHelpstart)
                             {
-                                if (fileInfo1.Name.ToLower().StartsWith("en-US".ToLower()) || fileInfo1.Name.ToLower().EndsWith("en-US.pdf".ToLower()))
+                                if (fileInfo.Name.ToLower().StartsWith("en-US".ToLower()) || fileInfo.Name.ToLower().EndsWith("en-US.pdf".ToLower()))
                                 {
-                                    sStartHelpFile = fileInfo1.Name;
+                                    sStartHelpFile = fileInfo.Name;
                                 }
-                                if (fileInfo1.Name.ToLower().StartsWith("en-EN".ToLower()) || fileInfo1.Name.ToLower().EndsWith("en-EN.pdf".ToLower()))
+                                if (fileInfo.Name.ToLower().StartsWith("en-EN".ToLower()) || fileInfo.Name.ToLower().EndsWith("en-EN.pdf".ToLower()))
                                 {
-                                    sStartHelpFile = fileInfo1.Name;
+                                    sStartHelpFile = fileInfo.Name;
                                 }
-                                if (fileInfo1.Name.ToLower().StartsWith("en-GB".ToLower()) || fileInfo1.Name.ToLower().EndsWith("en-GB.pdf".ToLower()))
+                                if (fileInfo.Name.ToLower().StartsWith("en-GB".ToLower()) || fileInfo.Name.ToLower().EndsWith("en-GB.pdf".ToLower()))
                                 {
-                                    sStartHelpFile = fileInfo1.Name;
+                                    sStartHelpFile = fileInfo.Name;
                                 }
                             }
 
@@ -589,9 +589,9 @@ namespace MyGuiTools
 
 
 
-                            if (sHelpFileLanguageExtention.Length > 0 && (fileInfo1.Name.ToLower().StartsWith(sHelpFileLanguageExtention.ToLower()) || fileInfo1.Name.ToLower().EndsWith(sHelpFileLanguageExtention.ToLower() + ".pdf")))
+                            if (sHelpFileLanguageExtention.Length > 0 && (fileInfo.Name.ToLower().StartsWith(sHelpFileLanguageExtention.ToLower()) || fileInfo.Name.ToLower().EndsWith(sHelpFileLanguageExtention.ToLower() + ".pdf")))
                             {
-                                sStartHelpFile = fileInfo1.Name;
+                                sStartHelpFile = fileInfo.Name;
                                 bHelpstart = true;
                             }
                         }
@@ -611,19 +611,19 @@ namespace MyGuiTools
                         bool bHelpstart = false;
                         System.IO.FileInfo[] filesInfo = oDir.GetFiles("*.pdf");
                         {
-                            foreach (System.IO.FileInfo fileInfo1 in filesInfo)
+                            foreach (System.IO.FileInfo fileInfo in filesInfo)
                             {
 
                                 if (sStartHelpFile == null)
                                 {
-                                    sStartHelpFile = fileInfo1.Name;
+                                    sStartHelpFile = fileInfo.Name;
                                 }
 
                                 if (!bHelpstart)
                                 {
-                                    if (fileInfo1.Name.ToLower().StartsWith("1033") || fileInfo1.Name.ToLower().EndsWith("1033.pdf"))
+                                    if (fileInfo.Name.ToLower().StartsWith("1033") || fileInfo.Name.ToLower().EndsWith("1033.pdf"))
                                     {
-                                        sStartHelpFile = fileInfo1.Name;
+                                        sStartHelpFile = fileInfo.Name;
                                     }
                                 }
 
@@ -631,9 +631,9 @@ namespace MyGuiTools
 
 
 
-                                if (sHelpFileLanguageExtention.Length > 0 && (fileInfo1.Name.ToLower().StartsWith(sHelpFileLanguageExtention.ToLower()) || fileInfo1.Name.ToLower().EndsWith(sHelpFileLanguageExtention.ToLower() + ".pdf")))
+                                if (sHelpFileLanguageExtention.Length > 0 && (fileInfo.Name.ToLower().StartsWith(sHelpFileLanguageExtention.ToLower()) || fileInfo.Name.ToLower().EndsWith(sHelpFileLanguageExtention.ToLower() + ".pdf")))
                                 {
-                                    sStartHelpFile = fileInfo1.Name;
+                                    sStartHelpFile = fileInfo.Name;
                                     bHelpstart = true;
                                 }
                             }
@@ -672,16 +672,16 @@ namespace MyGuiTools
 
             // On .NET Framework, Start uses shell execute by default, so the viewer or browser
             // associated with the file or URL opens.
-            pWord.StartInfo.FileName = sHelpURL;
+            pHelp.StartInfo.FileName = sHelpURL;
             try
             {
                 // Launch failures are ignored.
-                pWord.Start();
+                pHelp.Start();
             }
             catch
             {
             }
-            pWord.Dispose();
+            pHelp.Dispose();
         }
 
 
