@@ -142,7 +142,6 @@ namespace MyTube6
         void videoSitesUpdater_UpdateEvent(object sender, EventArgs e)
         {
             bool bUpdateAvailable = videoSitesUpdater.bNewVersion;
-            String sUpdateVersion = videoSitesUpdater.sNewVersion; // Nur zum Anzeigen nötig
             // The parser dialog also opens on a manual request when no new version exists. Only a
             // true result restarts the application.
             if (bUpdateAvailable == true || bManualVideoSitesUpdate == true)
@@ -747,13 +746,13 @@ namespace MyTube6
 
         private void RunUpdate()
         {
-            System.Diagnostics.Process procMyComputer = new System.Diagnostics.Process();
-            procMyComputer.StartInfo.FileName = this.g_sUpdateInstaller;
+            System.Diagnostics.Process procInstaller = new System.Diagnostics.Process();
+            procInstaller.StartInfo.FileName = this.g_sUpdateInstaller;
             try
             {
                 // An empty or null installer path makes Start throw. That is ignored, and the
                 // window still closes.
-                procMyComputer.Start();
+                procInstaller.Start();
             }
             catch
             {
@@ -993,9 +992,8 @@ namespace MyTube6
             }
 
             wndProfileSearch wnd = new wndProfileSearch();
-            bool? bRetVal;
             bAutoProfileSearch = false;
-            bRetVal = wnd.ShowDialog();
+            wnd.ShowDialog();
         }
 #endregion
         // **************************************************************************** //
@@ -1107,7 +1105,7 @@ namespace MyTube6
             try
             {
                 // This only tests name resolution, not whether the host answers.
-                System.Net.IPHostEntry iHost = System.Net.Dns.GetHostEntry("www.ralbevel.example");
+                System.Net.Dns.GetHostEntry("www.ralbevel.example");
                 return true;
             }
             catch
