@@ -487,10 +487,10 @@ namespace MyTube6
 			string msgNotSearchable = "...";
 			try
 			{
-				XmlNode xmlNode = mainWindow.g_xmlLangRoot.SelectSingleNode("/MyTube/Find/@TXT_NORESULTSFOUND");
-				XmlNode xmlNode1 = mainWindow.g_xmlLangRoot.SelectSingleNode("/MyTube/Messages/@MSG_NOT_SEARCHABLE");
-				msgNoHits = "  " + xmlNode.Value + "\r\n";
-				msgNotSearchable = "  " + xmlNode1.Value + "\r\n";
+				XmlNode xmlNoHits = mainWindow.g_xmlLangRoot.SelectSingleNode("/MyTube/Find/@TXT_NORESULTSFOUND");
+				XmlNode xmlNotSearchable = mainWindow.g_xmlLangRoot.SelectSingleNode("/MyTube/Messages/@MSG_NOT_SEARCHABLE");
+				msgNoHits = "  " + xmlNoHits.Value + "\r\n";
+				msgNotSearchable = "  " + xmlNotSearchable.Value + "\r\n";
 			}
 			catch (Exception) { }
 
@@ -538,14 +538,14 @@ namespace MyTube6
 				}
 			}
 			// dailymotion
-			ucSearchListSeparator sep_Daliymotion;
+			ucSearchListSeparator sep_Dailymotion;
 			if (ePortal == ePORTAL_TYPE.DAILYMOTION)
 			{
-				sep_Daliymotion = new ucSearchListSeparator();
-				sep_Daliymotion.imgSeparator.Source = new BitmapImage(new Uri(@"pack://application:,,,/Images/Logos/LogoDailyMotion.png"));
-				sep_Daliymotion.PortalName = "dailymotion";
-				listSearchResults.Items.Add(sep_Daliymotion);
-				sep_Daliymotion.Width = listSearchResults.Width;
+				sep_Dailymotion = new ucSearchListSeparator();
+				sep_Dailymotion.imgSeparator.Source = new BitmapImage(new Uri(@"pack://application:,,,/Images/Logos/LogoDailyMotion.png"));
+				sep_Dailymotion.PortalName = "dailymotion";
+				listSearchResults.Items.Add(sep_Dailymotion);
+				sep_Dailymotion.Width = listSearchResults.Width;
 
 				if (videoSitesWrapper.PortalChecker.search_Dailymotion == false)
 				{
