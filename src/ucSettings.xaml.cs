@@ -250,8 +250,8 @@ namespace MyTube6
                 {
                     try
                     {
-                        string ss = ((TextBlock)((ToggleButton)panelAudioProfiles.Children[i]).Content).Text;
-                        if (ss.ToLower().Contains("mp3"))
+                        string sProfileName = ((TextBlock)((ToggleButton)panelAudioProfiles.Children[i]).Content).Text;
+                        if (sProfileName.ToLower().Contains("mp3"))
                         {
                             ((ToggleButton)panelAudioProfiles.Children[i]).IsChecked = true;
                             g_sAudioProfileName = ((TextBlock)((ToggleButton)panelAudioProfiles.Children[i]).Content).Text;
@@ -301,7 +301,7 @@ namespace MyTube6
                     // A profile without an sName attribute makes Value throw on null. The outer
                     // catch then ends the whole fill, so files after it are not listed.
                     XmlNode xmlValue = xmlRoot.SelectSingleNode("@sName");
-                    string tName = xmlValue.Value;
+                    string sProfileName = xmlValue.Value;
                     #endregion
 
                     if (!file.Name.ToUpper().StartsWith(sIndex))
@@ -344,7 +344,7 @@ namespace MyTube6
 
 
                     TextBlock textBlock = new TextBlock();
-                    textBlock.Text = tName;
+                    textBlock.Text = sProfileName;
                     textBlock.Margin = new Thickness(4, 0, 0, 0);
                     textBlock.TextTrimming = TextTrimming.CharacterEllipsis;
                     itemButton.Content = textBlock;
@@ -387,7 +387,7 @@ namespace MyTube6
 
                     XmlElement xmlRoot = xmlDoc.DocumentElement;
                     XmlNode xmlValue = xmlRoot.SelectSingleNode("@sName");
-                    string tName = xmlValue.Value;
+                    string sProfileName = xmlValue.Value;
                     #endregion
 
                     if (!file.Name.ToUpper().StartsWith(sIndex))
@@ -426,7 +426,7 @@ namespace MyTube6
 
 
                     TextBlock textBlock = new TextBlock();
-                    textBlock.Text = tName;
+                    textBlock.Text = sProfileName;
                     textBlock.Margin = new Thickness(4, 0, 0, 0);
                     textBlock.TextTrimming = TextTrimming.CharacterEllipsis;
                     itemButton.Content = textBlock;
@@ -569,9 +569,7 @@ namespace MyTube6
         /// </summary>
         private void LoadVideoProfile(string path)
         {
-            string xmlFilePath = null;
-
-            xmlFilePath = path;
+            string xmlFilePath = path;
             if(xmlFilePath == null)
                 return;
 
@@ -632,7 +630,6 @@ namespace MyTube6
                 // Rates are stored in thousandths, so 29970 becomes 29.97. The combo items are
                 // doubles, and their text depends on the current culture.
                 result = result / 1000;
-                string.Format("{0:N3}", result);
 
                 comboFramerate.Items.Add(result);
             }
@@ -656,10 +653,9 @@ namespace MyTube6
             string sBitrate = xmlNode.SelectSingleNode("iBitrate/@value").Value;
             int iBitrate = Convert.ToInt32(sBitrate, 10);
 
-            int iDiffBitrate = (iMaxBitrate - iMinBitrate) / 2;
-            sliderVideoBitrate.Minimum = (double)iMinBitrate;
-            sliderVideoBitrate.Maximum = (double)iMaxBitrate;
-            sliderVideoBitrate.Value = (double)iBitrate;
+            sliderVideoBitrate.Minimum = iMinBitrate;
+            sliderVideoBitrate.Maximum = iMaxBitrate;
+            sliderVideoBitrate.Value = iBitrate;
 
             #region Audio
             xmlNode = xmlRoot.SelectSingleNode("m_CmFile/m_CmAudio/vEncoders");
@@ -690,14 +686,14 @@ namespace MyTube6
                     // The ticks follow the list order. Minimum comes from the first entry and
                     // Maximum from the last, so the list must be in ascending order. Value ends on
                     // the last entry unless lUserChoice overrides it below.
-                    sliderAudioBitrate.Ticks.Add((double)iListBitrate);
+                    sliderAudioBitrate.Ticks.Add(iListBitrate);
 
                     if (i == 0)
-                        sliderAudioBitrate.Minimum = (double)iListBitrate;
+                        sliderAudioBitrate.Minimum = iListBitrate;
                     if (i == (vlListBitrate.Count - 1))
-                        sliderAudioBitrate.Maximum = (double)iListBitrate;
+                        sliderAudioBitrate.Maximum = iListBitrate;
 
-                    sliderAudioBitrate.Value = (double)iListBitrate;
+                    sliderAudioBitrate.Value = iListBitrate;
                 }
             }
             else
@@ -877,9 +873,7 @@ namespace MyTube6
         /// </summary>
         private void LoadAudioProfile(string path)
         {
-            string xmlFilePath = null;
-
-            xmlFilePath = path;
+            string xmlFilePath = path;
             if (xmlFilePath == null)
                 return;
 
@@ -888,9 +882,7 @@ namespace MyTube6
             xmlDoc.Load(xmlFilePath);
 
             XmlElement xmlRoot = xmlDoc.DocumentElement;
-            XmlNode xmlNode = null;
-
-            xmlNode = xmlRoot.SelectSingleNode("m_CmFile/m_CmAudio/vEncoders");
+            XmlNode xmlNode = xmlRoot.SelectSingleNode("m_CmFile/m_CmAudio/vEncoders");
             // Get first Audio Encoder
             xmlNode = xmlNode.FirstChild;
 
@@ -929,14 +921,14 @@ namespace MyTube6
                     string sListBitrate = vlListBitrate[i].Value;
                     int iListBitrate = Convert.ToInt32(sListBitrate, 10);
 
-                    sliderBitrateAudioOnly.Ticks.Add((double)iListBitrate);
+                    sliderBitrateAudioOnly.Ticks.Add(iListBitrate);
 
                     if (i == 0)
-                        sliderBitrateAudioOnly.Minimum = (double)iListBitrate;
+                        sliderBitrateAudioOnly.Minimum = iListBitrate;
                     if (i == (vlListBitrate.Count - 1))
-                        sliderBitrateAudioOnly.Maximum = (double)iListBitrate;
+                        sliderBitrateAudioOnly.Maximum = iListBitrate;
 
-                    sliderBitrateAudioOnly.Value = (double)iListBitrate;
+                    sliderBitrateAudioOnly.Value = iListBitrate;
                 }
             }
             else
@@ -1119,8 +1111,7 @@ namespace MyTube6
             catch (Exception) { return; }
             #endregion
 
-            XmlNode xmlNode = null;
-            xmlNode = xmlRoot.SelectSingleNode("m_CmFile/m_CmAudio/vEncoders");
+            XmlNode xmlNode = xmlRoot.SelectSingleNode("m_CmFile/m_CmAudio/vEncoders");
             // Get first Audio Encoder
             xmlNode = xmlNode.FirstChild;
 
@@ -1145,14 +1136,14 @@ namespace MyTube6
                     string sListBitrate = vlListBitrate[i].Value;
                     int iListBitrate = Convert.ToInt32(sListBitrate, 10);
 
-                    sliderBitrateAudioOnly.Ticks.Add((double)iListBitrate);
+                    sliderBitrateAudioOnly.Ticks.Add(iListBitrate);
 
                     if (i == 0)
-                        sliderBitrateAudioOnly.Minimum = (double)iListBitrate;
+                        sliderBitrateAudioOnly.Minimum = iListBitrate;
                     if (i == (vlListBitrate.Count - 1))
-                        sliderBitrateAudioOnly.Maximum = (double)iListBitrate;
+                        sliderBitrateAudioOnly.Maximum = iListBitrate;
 
-                    sliderBitrateAudioOnly.Value = (double)iListBitrate;
+                    sliderBitrateAudioOnly.Value = iListBitrate;
                 }
             }
             else
