@@ -53,8 +53,8 @@ namespace MyTube6
             catch { }
 
             // building update exe path
-            AssemblyDescriptionAttribute asseblyDescriptionAttribute = (AssemblyDescriptionAttribute)System.Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyDescriptionAttribute));
-            string sDescriptionAssembly = asseblyDescriptionAttribute.Description;
+            AssemblyDescriptionAttribute assemblyDescriptionAttribute = (AssemblyDescriptionAttribute)System.Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyDescriptionAttribute));
+            string sDescriptionAssembly = assemblyDescriptionAttribute.Description;
             sTempUpdatePath = System.IO.Path.GetTempPath() + "App" + sDescriptionAssembly + "Update.exe";
 
             m_sUpdateUrl = sUpdateUrl;
@@ -204,8 +204,8 @@ namespace MyTube6
             catch
             {
                 // no ftp protocol: return original web request e.g. HttpWebRequest
-                HttpWebRequest fwRequest = (HttpWebRequest)base.GetWebRequest(address);
-                return fwRequest;
+                HttpWebRequest httpRequest = (HttpWebRequest)base.GetWebRequest(address);
+                return httpRequest;
             }
         }
     }//***********************************************************************************************************************************
